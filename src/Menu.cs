@@ -234,14 +234,17 @@ public class Menu : MonoBehaviour
         {
             // Sensor
             case 0:
+                RCCSettings.controlType = RCC_Settings.ControlType.Sensor;
                 break;
 
             // Button
             case 1:
+                RCCSettings.controlType = RCC_Settings.ControlType.Button;
                 break;
 
             // Steer
             case 2:
+                RCCSettings.controlType = RCC_Settings.ControlType.Steer;
                 break;
         }
     }
@@ -271,7 +274,10 @@ public class Menu : MonoBehaviour
         if (controlId == -1)
             index = PlayerPrefs.GetInt("Control", 2);
         else
+        {
             index = controlId;
+            PlayerPrefs.SetInt("Control", controlId);
+        }
 
         imageSensor.color = colorGrey;
         imageButton.color = colorGrey;
