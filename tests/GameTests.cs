@@ -23,6 +23,7 @@ public class GameTests
         StandardPurchasingModule.approvePurchases = false;
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Application.platform = RuntimePlatform.LinuxPlayer;
+        Application.quitRequested = false;
         StaticVariables.noAds = StaticVariables.crashed = StaticVariables.parked = StaticVariables.buySkipToken = false;
         Advertisement.metaData.Clear();
         Program.Open();
@@ -154,7 +155,6 @@ public class GameTests
         Run("click Menu RateUs r", "click Menu ButtonOtherGame o", "click Menu ButtonGoLink l", "click Menu ButtonQuitGame");
         Assert.Equal("OpenURL r\nOpenURL o\nOpenURL l\n", output.ToString().Replace("\r", ""));
         Assert.True(Application.quitRequested);
-        Application.quitRequested = false;
     }
 
     // Store
