@@ -53,13 +53,14 @@ public class PlayerCar : MonoBehaviour
     }
     IEnumerator CrashedObjectAnimation(GameObject crashedObject)
     {
-        if (!originalMaterialCached && crashedObject != null)
+        if (crashedObject != null)
         {
             originalMaterials = new Material[crashedObject.GetComponent<Renderer>().materials.Length];
             for (int i = 0; i < crashedObject.GetComponent<Renderer>().materials.Length; i++)
                 originalMaterials[i] = crashedObject.GetComponent<Renderer>().materials[i];
             originalMaterialCached = true;
         }
+        Material[] objectMaterials = originalMaterials;
 
 
         while (true)
@@ -76,7 +77,7 @@ public class PlayerCar : MonoBehaviour
 
                 yield return new WaitForSeconds(0.3f);
 
-                crashedObject.GetComponent<Renderer>().materials = originalMaterials;
+                crashedObject.GetComponent<Renderer>().materials = objectMaterials;
             }
         }
     }
@@ -96,14 +97,11 @@ public class PlayerCar : MonoBehaviour
         if (collider.gameObject.name == "Area_Finish" && controlState)
         {
             float carAngle = (Mathf.Abs(transform.rotation.eulerAngles.y) % 180);
-            if (carAngle > 90)
-                carAngle = 180 - carAngle;
-
             float finishAngle = (Mathf.Abs(finish_area.transform.rotation.eulerAngles.y) % 180);
-            if (finishAngle > 90)
-                finishAngle = 180 - finishAngle;
 
             float angle = (Mathf.Abs(carAngle - finishAngle));
+            if (angle > 90)
+                angle = 180 - angle;
             float dis_x = (Mathf.Abs(transform.position.x - finish_area.transform.position.x));
             float dis_z = (Mathf.Abs(transform.position.z - finish_area.transform.position.z));
 

@@ -295,9 +295,12 @@ public class GameTests
     [InlineData("drive 11 20 270 0")]
     [InlineData("drive 10 21 270 0")]
     [InlineData("drive 10 20 270 1")]
-    public void EachParkingConditionFailingTurnsBordersRed(string drive)
+    [InlineData("drive 10 20 150 0", 30)]
+    public void EachParkingConditionFailingTurnsBordersRed(string drive, float bay = 90)
     {
-        Run("scene 1", "wait 0.3", drive, "touch PlayerCar OnTriggerStay Area_Finish");
+        Run("scene 1", "wait 0.3", drive);
+        Obj("Area_Finish").transform.rotation = Quaternion.Euler(0, bay, 0);
+        Run("touch PlayerCar OnTriggerStay Area_Finish");
         Assert.True(Border.Equals(Color.red) && !StaticVariables.parked);
     }
 }
