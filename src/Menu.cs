@@ -336,7 +336,7 @@ public class Menu : MonoBehaviour
 	}
 
 	public void ButtonBuy10Token(){
-		Purchaser.Instance.Buy10SkipTopen ();
+		Purchaser.Instance.Buy10SkipToken ();
 	}
 
 	public void ButtonBuyRemoveAd(){

@@ -51,7 +51,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
 
 
 
-	public void Buy10SkipTopen()
+	public void Buy10SkipToken()
 	{		BuyProductID(PRODUCT_10_SKIP_TOKEN);	}
 	public void BuyNoAds()
 	{		BuyProductID(PRODUCT_NO_ADS);	}
