@@ -12,8 +12,8 @@ public class CarAroundControl : MonoBehaviour {
     bool enter;
     bool waitExitCoroutineStarted;
     int collisionCount;
-    bool on = true;          // switcher for on/off putton in settings
-    float defaultHeighDamping;
+    bool on = true;          // switcher for on/off button in settings
+    float defaultHeightDamping;
     Color defaultColor;
 
     void Awake()
@@ -72,7 +72,7 @@ public class CarAroundControl : MonoBehaviour {
         collisionCount++;
         if (rcc_camera.cameraMode == RCC_Camera.CameraMode.TPS && !enter && on)
         {
-            defaultHeighDamping = rcc_camera.TPSHeightDamping;
+            defaultHeightDamping = rcc_camera.TPSHeightDamping;
             rcc_camera.orbitY = 90f;
             enter = true;
         }
