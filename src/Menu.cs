@@ -131,9 +131,9 @@ public class Menu : MonoBehaviour
 				buttonBuy10SkipToken.GetComponent<RectTransform> ().pivot = new Vector2 (0.5f, 0);
 				buttonBuy10SkipToken.GetComponent<RectTransform> ().anchoredPosition = new Vector2 (0, 10);
 			} else {
-				textPriceBuyNoAds.GetComponent<Text> ().text = Purchaser.m_StoreController.products.WithID ("noads").metadata.localizedPriceString;
+				textPriceBuyNoAds.text = Purchaser.m_StoreController.products.WithID ("noads").metadata.localizedPriceString;
 			}
-			textPriceBuy10SkipToken.GetComponent<Text> ().text = Purchaser.m_StoreController.products.WithID ("skiptoken10").metadata.localizedPriceString;
+			textPriceBuy10SkipToken.text = Purchaser.m_StoreController.products.WithID ("skiptoken10").metadata.localizedPriceString;
 			StaticVariables.skipTokenPrice = Purchaser.m_StoreController.products.WithID ("skiptoken10").metadata.localizedPriceString;
 
 
@@ -188,7 +188,7 @@ public class Menu : MonoBehaviour
     public void CarColorSettings(int colorId = -1)
     {
         if (colorId == -1)
-            colorId = (PlayerPrefs.GetInt("CarColorSelected", 0));
+            colorId = PlayerPrefs.GetInt("CarColorSelected", 0);
         else
             PlayerPrefs.SetInt("CarColorSelected", colorId);
         Material[] mats = new Material[GameObject.Find("body").GetComponent<Renderer>().materials.Length];

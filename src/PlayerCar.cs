@@ -96,14 +96,14 @@ public class PlayerCar : MonoBehaviour
     {
         if (collider.gameObject.name == "Area_Finish" && controlState)
         {
-            float carAngle = (Mathf.Abs(transform.rotation.eulerAngles.y) % 180);
-            float finishAngle = (Mathf.Abs(finish_area.transform.rotation.eulerAngles.y) % 180);
+            float carAngle = Mathf.Abs(transform.rotation.eulerAngles.y) % 180;
+            float finishAngle = Mathf.Abs(finish_area.transform.rotation.eulerAngles.y) % 180;
 
-            float angle = (Mathf.Abs(carAngle - finishAngle));
+            float angle = Mathf.Abs(carAngle - finishAngle);
             if (angle > 90)
                 angle = 180 - angle;
-            float dis_x = (Mathf.Abs(transform.position.x - finish_area.transform.position.x));
-            float dis_z = (Mathf.Abs(transform.position.z - finish_area.transform.position.z));
+            float dis_x = Mathf.Abs(transform.position.x - finish_area.transform.position.x);
+            float dis_z = Mathf.Abs(transform.position.z - finish_area.transform.position.z);
 
             if (angle < 15 && dis_x < 1 && dis_z < 1 && carController.speed < 1)
             {
